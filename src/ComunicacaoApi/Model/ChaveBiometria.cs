@@ -1,0 +1,7 @@
+namespace GalneLix.Code.ComunicacaoApi.Model
+{
+    internal class ChaveBiometria
+    {
+        public string Chave { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalneLix.Code.ComunicacaoApi.Model
+{
+    internal class ParametrosAutenticar : ChaveBiometria
+    {
+        public string Referencia { get; set; }
+    }
+}
