@@ -26,7 +26,7 @@ namespace GalneLix.Code.ComunicacaoApi {
         /// Changes process-wide ServicePointManager settings on every call. The callback is added
         /// each time with +=, so it stacks one more copy per call.
         /// </summary>
-        public (HttpClient, string, bool) Registro_GerarHttpCliente() {
+        public (HttpClient HttpClientDefault, string, bool) Registro_GerarHttpCliente() {
             try {
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11
                               | SecurityProtocolType.Tls12;

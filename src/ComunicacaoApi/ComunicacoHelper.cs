@@ -14,7 +14,7 @@ namespace GalneLix.Code.ComunicacaoApi
         /// synchronization context. Any exception becomes InternalServerError with the message in
         /// the last element.
         /// </summary>
-        public static (Response Response, Error error, System.Net.HttpStatusCode statusCode, HttpResponseMessage mensagem, bool succYesno, string positionErron)
+        public static (Response Data, Error ExceptionCustom, System.Net.HttpStatusCode statusCode, HttpResponseMessage mensagem, bool succYesno, string positionErron)
             Get<Response, Error>(this HttpClient HttpCliente, string EndPoint)
             where Response : class
             where Error : class
@@ -32,7 +32,7 @@ namespace GalneLix.Code.ComunicacaoApi
             }
 
         }
-        public static (Response Response, Error error, System.Net.HttpStatusCode statusCode, HttpResponseMessage mensagem, bool succYesno, string positionErron)
+        public static (Response Data, Error ExceptionCustom, System.Net.HttpStatusCode statusCode, HttpResponseMessage mensagem, bool succYesno, string positionErron)
             Post<Response, Error>(this HttpClient HttpCliente, string EndPoint, object Objeto)
             where Response : class
             where Error : class
@@ -125,7 +125,7 @@ namespace GalneLix.Code.ComunicacaoApi
             }
         }
 
-        public static (Response Response, Error error, System.Net.HttpStatusCode statusCode, HttpResponseMessage mensagem, bool succYesno, string positionErron)
+        public static (Response Data, Error ExceptionCustom, System.Net.HttpStatusCode statusCode, HttpResponseMessage mensagem, bool succYesno, string positionErron)
          Delete<Response, Error>(this HttpClient HttpCliente, string EndPoint)
          where Response : class
          where Error : class
