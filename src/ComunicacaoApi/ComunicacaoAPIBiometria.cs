@@ -307,7 +307,7 @@ namespace GalneLix.Code.ComunicacaoApi
 
         private struct Urls
         {
-            public const string Url_API = @"https://api.biometria.example";
+            public static string Url_API => Settings.Default.UrlApi;
 
             public static string Carga(string xReferencia, DateTime DataInicial)
             {

@@ -3,7 +3,8 @@ namespace GalneLix.Code.Properties
     using System.Configuration;
 
     /// <summary>
-    /// The library's settings. DataUltimaCarga is user-scoped, so Save() keeps it between runs.
+    /// The library's settings. DataUltimaCarga is user-scoped, so Save() keeps it between runs; UrlApi, the
+    /// biometrics API's address, is application-scoped and comes from the host program's configuration.
     /// </summary>
     internal sealed partial class Settings : ApplicationSettingsBase
     {
@@ -20,6 +21,10 @@ namespace GalneLix.Code.Properties
             get => (string)this["DataUltimaCarga"];
             set => this["DataUltimaCarga"] = value;
         }
+
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("https://api.biometria.example")]
+        public string UrlApi => (string)this["UrlApi"];
 
         #endregion
     }
