@@ -282,6 +282,7 @@ namespace GalneLix.Code
       // Clearing this ends the ReadFinger loop after its current attempt. The busy-wait below
       // returns only once Executing drops, polling every 100 ms.
       ThreadLigada = false;
+      VerificarDevice = false;
       Log.HabilitarLog = true;
       Log.SalvarLogDia("Digital", "Parada Solicitada - " + Executing);
       if (Executing)

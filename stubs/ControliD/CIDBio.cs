@@ -1,6 +1,6 @@
 // Stand-in for the Control iD iDBio SDK's CIDBio (a device): only the calls that GalneLix.Code makes.
 // The finger on the reader is the environment variable CIDBIO_DEDO, read at each call: unset, no reader;
-// empty, a reader with no finger (a capture times out at once); any other value, that finger.
+// empty or blank, a reader with no finger (a capture times out at once); any other value, that finger.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -88,7 +88,7 @@ namespace ControliD
             xTemplate = string.Empty;
             string xDedo = Dedo;
             if (xDedo == null) return RetCode.RetCodeDeviceNotFound;
-            if (xDedo.Length == 0) return RetCode.RetCodeTimeout;
+            if (string.IsNullOrWhiteSpace(xDedo)) return RetCode.RetCodeTimeout;
             xTemplate = GerarTemplate(xDedo);
             return RetCode.RetCodeSuccess;
         }

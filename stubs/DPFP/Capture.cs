@@ -1,5 +1,5 @@
 // Stand-in for the DigitalPersona SDK's capture (namespace DPFP.Capture), a device. The reader is the environment
-// variable DPFP_DEDO: unset, no reader; set, one reader with that finger on it (empty: none).
+// variable DPFP_DEDO: unset, no reader; set, one reader with that finger on it (empty or blank: none).
 using System.Drawing;
 using System.Threading;
 
@@ -82,7 +82,7 @@ namespace DPFP.Capture
                 Thread.Sleep(300);
                 if (!xExecucao.Ativa) break;
                 xDedo = ReadersCollection.Dedo;
-                if (!string.IsNullOrEmpty(xDedo))
+                if (!string.IsNullOrWhiteSpace(xDedo))
                 {
                     EventHandler?.OnFingerTouch(this, NumeroSerie);
                     if (!xExecucao.Ativa) break;

@@ -1,0 +1,161 @@
+using System.Collections.Generic;
+using System.Threading;
+using GalneLix.Code.Model;
+using Xunit;
+
+namespace GalneLix.Code.Tests
+{
+    public class ControlIdTests
+    {
+        private static readonly Dictionary<string, string> CredenciaisAna =
+            new Dictionary<string, string> { { "IdLoja", "1" }, { "Login", "ana" }, { "Nome", "Ana" } };
+
+        /// <summary>
+        /// Runs one job on a reader of its own, as the example does: a reader's capture thread may still be winding
+        /// down for 100 ms after DesligarThread returns.
+        /// </summary>
+        private static string Executar(System.Action<BiometriaDevice<BiometriaZenlenex>> xJob, out Eventos xEventos)
+        {
+            return Executar(new BiometriaDevice<BiometriaZenlenex>(Dispositivo.ControlId), xJob, out xEventos);
+        }
+
+        private static string Executar(BiometriaDevice<BiometriaZenlenex> xDevice, System.Action<BiometriaDevice<BiometriaZenlenex>> xJob, out Eventos xEventos)
+        {
+            xEventos = new Eventos(xDevice);
+            xJob(xDevice);
+            string xFim = xEventos.AguardarFim();
+            xDevice.DesligarThread();
+            return xFim;
+        }
+
+        private static void CadastrarAna()
+        {
+            Ambiente.Dedo("CIDBIO_DEDO", "ana");
+            Assert.Equal("Sucesso", Executar(x => x.LigarCadastro("R", CredenciaisAna), out _));
+        }
+
+        [Fact]
+        public void Cadastrar_VinculaAsCredenciais_EVerificarDevolveElas()
+        {
+            using (Ambiente xAmbiente = new Ambiente())
+            {
+                Ambiente.Dedo("CIDBIO_DEDO", "ana");
+                BiometriaDevice<BiometriaZenlenex> xDevice = new BiometriaDevice<BiometriaZenlenex>(Dispositivo.ControlId);
+                List<int> xVezes = new List<int>();
+                xDevice.OnDispositivoConectado += () => xVezes.Add(xDevice.VezesNecessariasParaCadastro);
+
+                Assert.Equal("Sucesso", Executar(xDevice, x => x.LigarCadastro("R", CredenciaisAna), out Eventos xCadastro));
+
+                Assert.Equal(new[] { 3, 2, 1, 0 }, xVezes);
+                Assert.Equal("Ana", xCadastro.Sucesso.Nome);
+                Assert.Equal(xAmbiente.ChavesNoServidor("R"), xAmbiente.ChavesNoArquivo(Dispositivo.ControlId));
+                Assert.Single(xAmbiente.ChavesNoArquivo(Dispositivo.ControlId));
+
+                Assert.Equal("Sucesso", Executar(x => x.LigarVerificao("R"), out Eventos xVerificacao));
+                Assert.Equal(1, xVerificacao.Sucesso.IdLoja);
+                Assert.Equal("ana", xVerificacao.Sucesso.Login);
+            }
+        }
+
+        [Fact]
+        public void Verificar_DedoNuncaCadastrado_NaoIdentifica()
+        {
+            using (new Ambiente())
+            {
+                CadastrarAna();
+                Ambiente.Dedo("CIDBIO_DEDO", "bia");
+
+                Assert.Equal("ERROR_INLINE: Biometria não identificada", Executar(x => x.LigarVerificao("R"), out _));
+            }
+        }
+
+        [Fact]
+        public void Verificar_SemDedoNoLeitor_AvisaTimeout()
+        {
+            using (new Ambiente())
+            {
+                // A blank value: .NET deletes a variable set to the empty string.
+                Ambiente.Dedo("CIDBIO_DEDO", " ");
+
+                Assert.Equal("TIMEOUT: Tempo de captura expirado", Executar(x => x.LigarVerificao("R"), out _));
+            }
+        }
+
+        [Fact]
+        public void Verificar_ServidorParado_RespondePeloCacheLocal()
+        {
+            using (Ambiente xAmbiente = new Ambiente())
+            {
+                CadastrarAna();
+                Assert.Equal("Sucesso", Executar(x => x.LigarVerificao("R"), out _));
+                xAmbiente.PararServidor();
+
+                Assert.Equal("Sucesso", Executar(x => x.LigarVerificao("R"), out Eventos xOffline));
+                Assert.Equal("ana", xOffline.Sucesso.Login);
+            }
+        }
+
+        [Fact]
+        public void Deletar_RemoveOVinculoEAChave()
+        {
+            using (Ambiente xAmbiente = new Ambiente())
+            {
+                CadastrarAna();
+
+                Assert.Equal("Sucesso", Executar(x => x.LigaDeletar("R"), out _));
+
+                Assert.Empty(xAmbiente.ChavesNoServidor("R"));
+                Assert.Empty(xAmbiente.ChavesNoArquivo(Dispositivo.ControlId));
+                Assert.Equal("ERROR_INLINE: Biometria não identificada", Executar(x => x.LigarVerificao("R"), out _));
+            }
+        }
+
+        [Fact]
+        public void Limpar_NaoDeixaVinculoNemChave()
+        {
+            using (Ambiente xAmbiente = new Ambiente())
+            {
+                xAmbiente.Vincular("R", "QQ==");
+                xAmbiente.Vincular("R", "Qg==");
+                BiometriaDevice<BiometriaZenlenex> xDevice = new BiometriaDevice<BiometriaZenlenex>(Dispositivo.ControlId);
+                xDevice.RealizarCarga("R", true, false);
+
+                Assert.Equal("Sucesso", Executar(xDevice, x => x.LimparBiometrias("R"), out _));
+
+                Assert.Empty(xAmbiente.ChavesNoServidor("R"));
+                Assert.Empty(xAmbiente.ChavesNoArquivo(Dispositivo.ControlId));
+            }
+        }
+
+        [Fact]
+        public void DesligarCarga_NoMeioDaCarga_GuardaSoOQueJaVeio()
+        {
+            using (Ambiente xAmbiente = new Ambiente())
+            {
+                xAmbiente.Vincular("R", "QQ==");
+                xAmbiente.Vincular("R", "Qg==");
+                xAmbiente.Vincular("R", "Qw==");
+                BiometriaDevice<BiometriaZenlenex> xDevice = new BiometriaDevice<BiometriaZenlenex>(Dispositivo.ControlId);
+                xDevice.OnBiometriaCargaCadastrada += x => { if (x.StartsWith("1 de")) xDevice.DesligarCarga(); };
+
+                xDevice.RealizarCarga("R", true, false);
+
+                Assert.Equal(new[] { "QQ==", "Qg==" }, xAmbiente.ChavesNoArquivo(Dispositivo.ControlId));
+            }
+        }
+
+        [Fact]
+        public void DesligarThread_SemLeitor_EncerraAsTentativas()
+        {
+            using (new Ambiente())
+            {
+                Assert.Equal("ERROR_INLINE: Dispositivo não encontrado", Executar(x => x.LigarVerificao("R"), out Eventos xEventos));
+                Thread.Sleep(300);
+                int xQuantos = xEventos.Lista.Count;
+                Thread.Sleep(500);
+
+                Assert.Equal(xQuantos, xEventos.Lista.Count);
+            }
+        }
+    }
+}
