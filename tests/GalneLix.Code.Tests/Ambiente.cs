@@ -124,6 +124,27 @@ namespace GalneLix.Code.Tests
 
         public BiometriaZenlenex Sucesso { get; private set; }
 
+        /// <summary>
+        /// Runs one job on a reader of its own, as the example does: a Control iD capture thread may still be winding
+        /// down for 100 ms after DesligarThread returns.
+        /// </summary>
+        public static string Executar(Dispositivo xDispositivo, Action<BiometriaDevice<BiometriaZenlenex>> xJob, out Eventos xEventos)
+        {
+            return Executar(new BiometriaDevice<BiometriaZenlenex>(xDispositivo), xJob, out xEventos);
+        }
+
+        /// <summary>
+        /// Runs the job, waits for its end, calls DesligarThread and gives the event that ended it.
+        /// </summary>
+        public static string Executar(BiometriaDevice<BiometriaZenlenex> xDevice, Action<BiometriaDevice<BiometriaZenlenex>> xJob, out Eventos xEventos)
+        {
+            xEventos = new Eventos(xDevice);
+            xJob(xDevice);
+            string xFim = xEventos.AguardarFim();
+            xDevice.DesligarThread();
+            return xFim;
+        }
+
         public List<string> Lista
         {
             get { lock (xTrava) return xLista.ToList(); }

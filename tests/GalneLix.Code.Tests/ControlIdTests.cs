@@ -10,28 +10,10 @@ namespace GalneLix.Code.Tests
         private static readonly Dictionary<string, string> CredenciaisAna =
             new Dictionary<string, string> { { "IdLoja", "1" }, { "Login", "ana" }, { "Nome", "Ana" } };
 
-        /// <summary>
-        /// Runs one job on a reader of its own, as the example does: a reader's capture thread may still be winding
-        /// down for 100 ms after DesligarThread returns.
-        /// </summary>
-        private static string Executar(System.Action<BiometriaDevice<BiometriaZenlenex>> xJob, out Eventos xEventos)
-        {
-            return Executar(new BiometriaDevice<BiometriaZenlenex>(Dispositivo.ControlId), xJob, out xEventos);
-        }
-
-        private static string Executar(BiometriaDevice<BiometriaZenlenex> xDevice, System.Action<BiometriaDevice<BiometriaZenlenex>> xJob, out Eventos xEventos)
-        {
-            xEventos = new Eventos(xDevice);
-            xJob(xDevice);
-            string xFim = xEventos.AguardarFim();
-            xDevice.DesligarThread();
-            return xFim;
-        }
-
         private static void CadastrarAna()
         {
             Ambiente.Dedo("CIDBIO_DEDO", "ana");
-            Assert.Equal("Sucesso", Executar(x => x.LigarCadastro("R", CredenciaisAna), out _));
+            Assert.Equal("Sucesso", Eventos.Executar(Dispositivo.ControlId, x => x.LigarCadastro("R", CredenciaisAna), out _));
         }
 
         [Fact]
@@ -44,14 +26,14 @@ namespace GalneLix.Code.Tests
                 List<int> xVezes = new List<int>();
                 xDevice.OnDispositivoConectado += () => xVezes.Add(xDevice.VezesNecessariasParaCadastro);
 
-                Assert.Equal("Sucesso", Executar(xDevice, x => x.LigarCadastro("R", CredenciaisAna), out Eventos xCadastro));
+                Assert.Equal("Sucesso", Eventos.Executar(xDevice, x => x.LigarCadastro("R", CredenciaisAna), out Eventos xCadastro));
 
                 Assert.Equal(new[] { 3, 2, 1, 0 }, xVezes);
                 Assert.Equal("Ana", xCadastro.Sucesso.Nome);
                 Assert.Equal(xAmbiente.ChavesNoServidor("R"), xAmbiente.ChavesNoArquivo(Dispositivo.ControlId));
                 Assert.Single(xAmbiente.ChavesNoArquivo(Dispositivo.ControlId));
 
-                Assert.Equal("Sucesso", Executar(x => x.LigarVerificao("R"), out Eventos xVerificacao));
+                Assert.Equal("Sucesso", Eventos.Executar(Dispositivo.ControlId, x => x.LigarVerificao("R"), out Eventos xVerificacao));
                 Assert.Equal(1, xVerificacao.Sucesso.IdLoja);
                 Assert.Equal("ana", xVerificacao.Sucesso.Login);
             }
@@ -65,7 +47,7 @@ namespace GalneLix.Code.Tests
                 CadastrarAna();
                 Ambiente.Dedo("CIDBIO_DEDO", "bia");
 
-                Assert.Equal("ERROR_INLINE: Biometria não identificada", Executar(x => x.LigarVerificao("R"), out _));
+                Assert.Equal("ERROR_INLINE: Biometria não identificada", Eventos.Executar(Dispositivo.ControlId, x => x.LigarVerificao("R"), out _));
             }
         }
 
@@ -77,7 +59,7 @@ namespace GalneLix.Code.Tests
                 // A blank value: .NET deletes a variable set to the empty string.
                 Ambiente.Dedo("CIDBIO_DEDO", " ");
 
-                Assert.Equal("TIMEOUT: Tempo de captura expirado", Executar(x => x.LigarVerificao("R"), out _));
+                Assert.Equal("TIMEOUT: Tempo de captura expirado", Eventos.Executar(Dispositivo.ControlId, x => x.LigarVerificao("R"), out _));
             }
         }
 
@@ -87,10 +69,10 @@ namespace GalneLix.Code.Tests
             using (Ambiente xAmbiente = new Ambiente())
             {
                 CadastrarAna();
-                Assert.Equal("Sucesso", Executar(x => x.LigarVerificao("R"), out _));
+                Assert.Equal("Sucesso", Eventos.Executar(Dispositivo.ControlId, x => x.LigarVerificao("R"), out _));
                 xAmbiente.PararServidor();
 
-                Assert.Equal("Sucesso", Executar(x => x.LigarVerificao("R"), out Eventos xOffline));
+                Assert.Equal("Sucesso", Eventos.Executar(Dispositivo.ControlId, x => x.LigarVerificao("R"), out Eventos xOffline));
                 Assert.Equal("ana", xOffline.Sucesso.Login);
             }
         }
@@ -102,11 +84,11 @@ namespace GalneLix.Code.Tests
             {
                 CadastrarAna();
 
-                Assert.Equal("Sucesso", Executar(x => x.LigaDeletar("R"), out _));
+                Assert.Equal("Sucesso", Eventos.Executar(Dispositivo.ControlId, x => x.LigaDeletar("R"), out _));
 
                 Assert.Empty(xAmbiente.ChavesNoServidor("R"));
                 Assert.Empty(xAmbiente.ChavesNoArquivo(Dispositivo.ControlId));
-                Assert.Equal("ERROR_INLINE: Biometria não identificada", Executar(x => x.LigarVerificao("R"), out _));
+                Assert.Equal("ERROR_INLINE: Biometria não identificada", Eventos.Executar(Dispositivo.ControlId, x => x.LigarVerificao("R"), out _));
             }
         }
 
@@ -120,7 +102,7 @@ namespace GalneLix.Code.Tests
                 BiometriaDevice<BiometriaZenlenex> xDevice = new BiometriaDevice<BiometriaZenlenex>(Dispositivo.ControlId);
                 xDevice.RealizarCarga("R", true, false);
 
-                Assert.Equal("Sucesso", Executar(xDevice, x => x.LimparBiometrias("R"), out _));
+                Assert.Equal("Sucesso", Eventos.Executar(xDevice, x => x.LimparBiometrias("R"), out _));
 
                 Assert.Empty(xAmbiente.ChavesNoServidor("R"));
                 Assert.Empty(xAmbiente.ChavesNoArquivo(Dispositivo.ControlId));
@@ -149,7 +131,7 @@ namespace GalneLix.Code.Tests
         {
             using (new Ambiente())
             {
-                Assert.Equal("ERROR_INLINE: Dispositivo não encontrado", Executar(x => x.LigarVerificao("R"), out Eventos xEventos));
+                Assert.Equal("ERROR_INLINE: Dispositivo não encontrado", Eventos.Executar(Dispositivo.ControlId, x => x.LigarVerificao("R"), out Eventos xEventos));
                 Thread.Sleep(300);
                 int xQuantos = xEventos.Lista.Count;
                 Thread.Sleep(500);
