@@ -122,7 +122,19 @@ namespace GalneLix.Code.Tests
             xBiometria.OnComunicacaoApi += x => Anotar("Api: " + x, false);
         }
 
+        public static readonly Dictionary<string, string> CredenciaisAna =
+            new Dictionary<string, string> { { "IdLoja", "1" }, { "Login", "ana" }, { "Nome", "Ana" } };
+
         public BiometriaZenlenex Sucesso { get; private set; }
+
+        /// <summary>
+        /// Enrols the finger "ana" in reference R on that reader, with CredenciaisAna.
+        /// </summary>
+        public static void CadastrarAna(Dispositivo xDispositivo)
+        {
+            Ambiente.Dedo(xDispositivo == Dispositivo.ControlId ? "CIDBIO_DEDO" : "DPFP_DEDO", "ana");
+            Assert.Equal("Sucesso", Executar(xDispositivo, x => x.LigarCadastro("R", CredenciaisAna), out _));
+        }
 
         /// <summary>
         /// Runs one job on a reader of its own, as the example does: a Control iD capture thread may still be winding

@@ -7,15 +7,6 @@ namespace GalneLix.Code.Tests
 {
     public class ControlIdTests
     {
-        private static readonly Dictionary<string, string> CredenciaisAna =
-            new Dictionary<string, string> { { "IdLoja", "1" }, { "Login", "ana" }, { "Nome", "Ana" } };
-
-        private static void CadastrarAna()
-        {
-            Ambiente.Dedo("CIDBIO_DEDO", "ana");
-            Assert.Equal("Sucesso", Eventos.Executar(Dispositivo.ControlId, x => x.LigarCadastro("R", CredenciaisAna), out _));
-        }
-
         [Fact]
         public void Cadastrar_VinculaAsCredenciais_EVerificarDevolveElas()
         {
@@ -26,7 +17,7 @@ namespace GalneLix.Code.Tests
                 List<int> xVezes = new List<int>();
                 xDevice.OnDispositivoConectado += () => xVezes.Add(xDevice.VezesNecessariasParaCadastro);
 
-                Assert.Equal("Sucesso", Eventos.Executar(xDevice, x => x.LigarCadastro("R", CredenciaisAna), out Eventos xCadastro));
+                Assert.Equal("Sucesso", Eventos.Executar(xDevice, x => x.LigarCadastro("R", Eventos.CredenciaisAna), out Eventos xCadastro));
 
                 Assert.Equal(new[] { 3, 2, 1, 0 }, xVezes);
                 Assert.Equal("Ana", xCadastro.Sucesso.Nome);
@@ -44,7 +35,7 @@ namespace GalneLix.Code.Tests
         {
             using (new Ambiente())
             {
-                CadastrarAna();
+                Eventos.CadastrarAna(Dispositivo.ControlId);
                 Ambiente.Dedo("CIDBIO_DEDO", "bia");
 
                 Assert.Equal("ERROR_INLINE: Biometria não identificada", Eventos.Executar(Dispositivo.ControlId, x => x.LigarVerificao("R"), out _));
@@ -68,7 +59,7 @@ namespace GalneLix.Code.Tests
         {
             using (Ambiente xAmbiente = new Ambiente())
             {
-                CadastrarAna();
+                Eventos.CadastrarAna(Dispositivo.ControlId);
                 Assert.Equal("Sucesso", Eventos.Executar(Dispositivo.ControlId, x => x.LigarVerificao("R"), out _));
                 xAmbiente.PararServidor();
 
@@ -82,7 +73,7 @@ namespace GalneLix.Code.Tests
         {
             using (Ambiente xAmbiente = new Ambiente())
             {
-                CadastrarAna();
+                Eventos.CadastrarAna(Dispositivo.ControlId);
 
                 Assert.Equal("Sucesso", Eventos.Executar(Dispositivo.ControlId, x => x.LigaDeletar("R"), out _));
 

@@ -8,15 +8,6 @@ namespace GalneLix.Code.Tests
 {
     public class DigitalPersonaTests
     {
-        private static readonly Dictionary<string, string> CredenciaisAna =
-            new Dictionary<string, string> { { "IdLoja", "1" }, { "Login", "ana" }, { "Nome", "Ana" } };
-
-        private static void CadastrarAna()
-        {
-            Ambiente.Dedo("DPFP_DEDO", "ana");
-            Assert.Equal("Sucesso", Eventos.Executar(Dispositivo.DigitalPersona, x => x.LigarCadastro("R", CredenciaisAna), out _));
-        }
-
         [Fact]
         public void Cadastrar_QuatroAmostrasVinculamAChave_EVerificarDevolveAsCredenciais()
         {
@@ -27,7 +18,7 @@ namespace GalneLix.Code.Tests
                 List<int> xVezes = new List<int>();
                 xDevice.OnDispositivoConectado += () => xVezes.Add(xDevice.VezesNecessariasParaCadastro);
 
-                Assert.Equal("Sucesso", Eventos.Executar(xDevice, x => x.LigarCadastro("R", CredenciaisAna), out _));
+                Assert.Equal("Sucesso", Eventos.Executar(xDevice, x => x.LigarCadastro("R", Eventos.CredenciaisAna), out _));
 
                 Assert.Equal(new[] { 4, 3, 2, 1, 0 }, xVezes);
                 Assert.Single(xAmbiente.ChavesNoServidor("R"));
@@ -44,7 +35,7 @@ namespace GalneLix.Code.Tests
         {
             using (new Ambiente())
             {
-                CadastrarAna();
+                Eventos.CadastrarAna(Dispositivo.DigitalPersona);
                 Ambiente.Dedo("DPFP_DEDO", "bia");
 
                 Assert.Equal("ERROR_INLINE: Biometria não identificada, tente novamente",
@@ -62,7 +53,7 @@ namespace GalneLix.Code.Tests
         {
             using (Ambiente xAmbiente = new Ambiente())
             {
-                CadastrarAna();
+                Eventos.CadastrarAna(Dispositivo.DigitalPersona);
 
                 Assert.Equal("Sucesso", Eventos.Executar(Dispositivo.DigitalPersona, x => x.LigaDeletar("R"), out _));
 
