@@ -41,6 +41,7 @@ namespace GalneLix.Code.ComunicacaoApi
             try
             {
                 DateTime DataInicial = xCargaCompleta ? DateTime.Now.AddYears(-50) : GetDateUltimaCarga();
+                DateTime xDataRequisicao = DateTime.Now;
 
                 OnComunicacaoApi?.Invoke("Buscando biometrias no servidor");
 
@@ -58,7 +59,7 @@ namespace GalneLix.Code.ComunicacaoApi
                 {
                     var json = JsonConvert.SerializeObject(teste.Data);
 
-                    SetDateUltimaCarga(DateTime.Now);
+                    SetDateUltimaCarga(xDataRequisicao);
 
                     return teste.Data;
                 }
@@ -227,7 +228,8 @@ namespace GalneLix.Code.ComunicacaoApi
                 {
                     try
                     {
-                        var teste2 = ComunicacoHelper.Delete<string, object>(HttpClientDefault, Urls.DeleteBiometria(teste.Data.BiometriaId));
+                        var teste2 = ComunicacoHelper.Delete<string, object>(HttpClientDefault,
+                            xDeletarBiometria ? Urls.DeleteBiometria(teste.Data.BiometriaId) : Urls.DeleteVinculo(teste.Data.Id));
 
                         if (teste2.ExceptionCustom != null)
                         {

@@ -28,8 +28,7 @@ namespace GalneLix.Code.ComunicacaoApi {
         /// </summary>
         public (HttpClient HttpClientDefault, string, bool) Registro_GerarHttpCliente() {
             try {
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11
-                              | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 ServicePointManager.ServerCertificateValidationCallback += ValidarCertificado;
                 HttpClient Cliente = new HttpClient {
                     BaseAddress = ApiUrl

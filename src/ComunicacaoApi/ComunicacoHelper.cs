@@ -58,7 +58,10 @@ namespace GalneLix.Code.ComunicacaoApi
                         }
                         else
                         {
-                            HttpContente = Registro_GerarContent(Objeto).content;
+                            var xRetornoContent = Registro_GerarContent(Objeto);
+                            if (!xRetornoContent.SucYesNo)
+                                return (null, null, HttpStatusCode.InternalServerError, null, false, xRetornoContent.positionErron);
+                            HttpContente = xRetornoContent.content;
                         }
                     }
                     catch
@@ -90,7 +93,10 @@ namespace GalneLix.Code.ComunicacaoApi
                 var succYesno = retornocontent.SucYesNo;
                 var positionErron = retornocontent.positionErron;
 
-                // The serialization flag is ignored, so a failed serialization sends a null body.
+                // A failed serialization sends nothing and returns its message.
+                if (!succYesno)
+                    return (null, null, HttpStatusCode.InternalServerError, null, false, positionErron);
+
                 var response = HttpCliente.PutAsync(EndPoint, content).Result;
 
                 return Registro_RetornaResultado<Response, Error>(response);
@@ -108,7 +114,7 @@ namespace GalneLix.Code.ComunicacaoApi
         {
             try
             {
-                HttpRequestMessage r = new HttpRequestMessage(new HttpMethod("Patch"), new Uri(HttpCliente.BaseAddress?.ToString() + EndPoint));
+                HttpRequestMessage r = new HttpRequestMessage(new HttpMethod("PATCH"), new Uri(HttpCliente.BaseAddress?.ToString() + EndPoint));
                 if (Objeto != null)
                 {
                     var content = Registro_GerarContent(Objeto);

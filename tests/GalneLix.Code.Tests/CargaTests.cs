@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using GalneLix.Code.Model;
 using Xunit;
@@ -23,6 +24,7 @@ namespace GalneLix.Code.Tests
                 xDevice.RealizarCarga("R", true, false);
 
                 Assert.Equal(new[] { "QQ==", "Qg==" }, xAmbiente.ChavesNoArquivo(Dispositivo.ControlId));
+                Assert.Equal(SecurityProtocolType.Tls12, ServicePointManager.SecurityProtocol & (SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12));
                 Assert.Equal(new[]
                 {
                     "Api: Buscando biometrias no servidor",

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Threading;
+using GalneLix.Code.ComunicacaoApi;
 using GalneLix.Code.Model;
 using Xunit;
 
@@ -80,6 +81,21 @@ namespace GalneLix.Code.Tests
                 Assert.Empty(xAmbiente.ChavesNoServidor("R"));
                 Assert.Empty(xAmbiente.ChavesNoArquivo(Dispositivo.ControlId));
                 Assert.Equal("ERROR_INLINE: Biometria não identificada", Eventos.Executar(Dispositivo.ControlId, x => x.LigarVerificao("R"), out _));
+            }
+        }
+
+        [Fact]
+        public void DeletarVinculo_SemApagarABiometria_SoTiraOVinculoDaReferencia()
+        {
+            using (Ambiente xAmbiente = new Ambiente())
+            {
+                xAmbiente.Vincular("R", "QQ==");
+                xAmbiente.Vincular("OUTRA", "QQ==");
+
+                Assert.True(new ComunicacaoAPIBiometria().DeletarVinculo("R", "QQ==", false));
+
+                Assert.Empty(xAmbiente.ChavesNoServidor("R"));
+                Assert.Equal(new[] { "QQ==" }, xAmbiente.ChavesNoServidor("OUTRA"));
             }
         }
 
