@@ -283,6 +283,10 @@ namespace GalneLix.Code
       // returns only once Executing drops, polling every 100 ms.
       ThreadLigada = false;
       VerificarDevice = false;
+      // The running loops end at their next check, even when a later Ligar call sets the flags
+      // again: each loop runs only while it is still the thread that the last Ligar started.
+      WaitDevice = null;
+      WaitFinger = null;
       Log.HabilitarLog = true;
       Log.SalvarLogDia("Digital", "Parada Solicitada - " + Executing);
       if (Executing)
@@ -309,7 +313,7 @@ namespace GalneLix.Code
       SwitchConfigs();
       if (DispositivoPlugado())
       {
-        while (ThreadLigada)
+        while (ThreadLigada && WaitFinger == Thread.CurrentThread)
         {
           try
           {
@@ -346,11 +350,12 @@ namespace GalneLix.Code
                 Executing = true;
                 string xChaveDeletar = VerifyFinger();
                 DeleteFinger(xChaveDeletar);
+                xRetornoJson = JsonConvert.SerializeObject(new T());
                 break;
               #endregion MetodoDeletar
             }
 
-            // DELETAR leaves xRetornoJson empty, so this deserialises an empty string for T.
+            // DELETAR has no credentials to return, so it sends a fresh T.
             OnSucesso?.Invoke(JsonConvert.DeserializeObject<T>(xRetornoJson));
             // Success ends the loop. Failures fall through to the catches and retry after 100 ms,
             // as long as ThreadLigada stays set.
@@ -395,9 +400,9 @@ namespace GalneLix.Code
       // Resetting the flag here re-arms the ReadFinger loop after a previous DesligarThread or a
       // completed action.
       ThreadLigada = true;
-      // This retries the connection every 100 ms until it succeeds. Only a successful connection
-      // starts the finger-reading thread.
-      while (VerificarDevice)
+      // This retries the connection every 100 ms until it succeeds, or until a later Ligar call
+      // replaces this thread. Only a successful connection starts the finger-reading thread.
+      while (VerificarDevice && WaitDevice == Thread.CurrentThread)
       {
         try
         {

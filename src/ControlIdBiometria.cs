@@ -72,7 +72,11 @@ namespace GalneLix.Code
 
         public void AdicionarTemplate(long xIdTemplate, string xTemplate)
         {
-            idbio.SaveTemplate(xIdTemplate, xTemplate);
+            RetCode x = idbio.SaveTemplate(xIdTemplate, xTemplate);
+            if (x < RetCode.RetCodeSuccess)
+            {
+                throw new ExceptionDispositivoControlId(TranslateRetCode(x), (int)x);
+            }
         }
 
         public void LimparTemplates()
@@ -109,10 +113,8 @@ namespace GalneLix.Code
             long id = idArray.Where(i => (idbio.MatchTemplateByID(i, xTemplate, out int Score) == RetCode.RetCodeSuccess)).FirstOrDefault();
             if(id != 0)
             {
-                // The result of the delete is ignored, so true means a match was found, not that
-                // the removal succeeded.
-                idbio.DeleteTemplate(id);
-                xRetorno = true;
+                // True only when the device removed the matched entry.
+                xRetorno = idbio.DeleteTemplate(id) >= RetCode.RetCodeSuccess;
             }
 
             return xRetorno;
@@ -140,9 +142,11 @@ namespace GalneLix.Code
                             throw new ExceptionDispositivoControlId(TranslateRetCode(retorno.ret), (int)retorno.ret);
                         }
 
-                        // The RetCode from GetTemplate is ignored, so the template can stay empty
-                        // while the ID is still returned.
-                        idbio.GetTemplate(retorno.id, out template);
+                        retorno.ret = idbio.GetTemplate(retorno.id, out template);
+                        if (retorno.ret < RetCode.RetCodeSuccess)
+                        {
+                            throw new ExceptionDispositivoControlId(TranslateRetCode(retorno.ret), (int)retorno.ret);
+                        }
 
 
                         return (retorno.id, template);
@@ -174,15 +178,18 @@ namespace GalneLix.Code
             {
                 throw new ExceptionDispositivoControlId(TranslateRetCode(retorno.ret), (int)retorno.ret);
             }
-            idbio.GetTemplate(retorno.id, out template);
+            retorno.ret = idbio.GetTemplate(retorno.id, out template);
+            if (retorno.ret < RetCode.RetCodeSuccess)
+            {
+                throw new ExceptionDispositivoControlId(TranslateRetCode(retorno.ret), (int)retorno.ret);
+            }
 
             return (retorno.id, template);
             
         }
 
         /// <summary>
-        /// The capture result is stored but never checked, so a failed capture returns whatever
-        /// template came out, possibly empty.
+        /// A failed capture throws, as in CapturarTemplate.
         /// </summary>
         public string ReadTemplate()
         {
@@ -190,6 +197,10 @@ namespace GalneLix.Code
             var retorno = new IdentifyRet();
 
             retorno.ret = idbio.CaptureImageAndTemplate(out template, out byte[] image, out uint w, out uint h, out int iquality);
+            if (retorno.ret < RetCode.RetCodeSuccess)
+            {
+                throw new ExceptionDispositivoControlId(TranslateRetCode(retorno.ret), (int)retorno.ret);
+            }
 
             return template;
         }
@@ -202,7 +213,7 @@ namespace GalneLix.Code
 
         /// <summary>
         /// Takes the last ID in the device list and counts up until it finds one not in use, so IDs
-        /// lower than the last one are never reused. An empty device gives 0.
+        /// lower than the last one are never reused. An empty device gives 1, since 0 means no match.
         /// </summary>
         public long GerarId()
         {
@@ -222,7 +233,7 @@ namespace GalneLix.Code
                 }
             }
 
-            idMax = 0;
+            idMax = 1;
             return idMax;
         }
 
@@ -277,13 +288,17 @@ namespace GalneLix.Code
         }
 
         /// <summary>
-        /// Captures a finger, identifies it, and deletes the matching stored template. The identify
-        /// result is ignored, so on failure GetTemplate runs with whatever ID was written out.
+        /// Captures a finger, identifies it, and deletes the matching stored template. A failed
+        /// identify throws.
         /// </summary>
         public bool DeletarDigital()
         {
 
             RetCode x = idbio.CaptureAndIdentify(out long Id, out int Score, out int Quality);
+            if (x < RetCode.RetCodeSuccess)
+            {
+                throw new ExceptionDispositivoControlId(TranslateRetCode(x), (int)x);
+            }
 
             idbio.GetTemplate(Id, out string t);
 

@@ -137,8 +137,7 @@ namespace GalneLix.Code.Tests
         }
 
         /// <summary>
-        /// Runs one job on a reader of its own, as the example does: a Control iD capture thread may still be winding
-        /// down for 100 ms after DesligarThread returns.
+        /// Runs one job on a reader of its own, as the example does.
         /// </summary>
         public static string Executar(Dispositivo xDispositivo, Action<BiometriaDevice<BiometriaZenlenex>> xJob, out Eventos xEventos)
         {

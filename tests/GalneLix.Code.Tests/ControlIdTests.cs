@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using GalneLix.Code.ComunicacaoApi;
 using GalneLix.Code.Model;
@@ -76,7 +77,8 @@ namespace GalneLix.Code.Tests
             {
                 Eventos.CadastrarAna(Dispositivo.ControlId);
 
-                Assert.Equal("Sucesso", Eventos.Executar(Dispositivo.ControlId, x => x.LigaDeletar("R"), out _));
+                Assert.Equal("Sucesso", Eventos.Executar(Dispositivo.ControlId, x => x.LigaDeletar("R"), out Eventos xDeletar));
+                Assert.NotNull(xDeletar.Sucesso);
 
                 Assert.Empty(xAmbiente.ChavesNoServidor("R"));
                 Assert.Empty(xAmbiente.ChavesNoArquivo(Dispositivo.ControlId));
@@ -144,6 +146,46 @@ namespace GalneLix.Code.Tests
                 Thread.Sleep(500);
 
                 Assert.Equal(xQuantos, xEventos.Lista.Count);
+            }
+        }
+
+        [Fact]
+        public void DesligarThread_SemLeitor_ENovaVerificacao_SoUmaTentativaConecta()
+        {
+            using (new Ambiente())
+            {
+                BiometriaDevice<BiometriaZenlenex> xDevice = new BiometriaDevice<BiometriaZenlenex>(Dispositivo.ControlId);
+                Assert.Equal("ERROR_INLINE: Dispositivo não encontrado", Eventos.Executar(xDevice, x => x.LigarVerificao("R"), out Eventos xEventos));
+                // As a screen that takes a moment to show the reader ready.
+                xDevice.OnDispositivoConectado += () => Thread.Sleep(300);
+                xDevice.LigarVerificao("R");
+                Ambiente.Dedo("CIDBIO_DEDO", "ana");
+                Thread.Sleep(800);
+                xDevice.DesligarThread();
+
+                Assert.Single(xEventos.Lista.Where(x => x == "Conectado"));
+            }
+        }
+
+        [Fact]
+        public void MemoriaDoLeitor_ApagaOTemplateDoPrimeiroId_ERecusaGravacaoECapturaQueFalham()
+        {
+            using (new Ambiente())
+            {
+                Ambiente.Dedo("CIDBIO_DEDO", "ana");
+                ControlIdBiometria xLeitor = new ControlIdBiometria();
+                xLeitor.Conectar();
+                xLeitor.LimparTemplates();
+                long xId = xLeitor.GerarId();
+                string xTemplate = xLeitor.CapturarTemplate();
+                xLeitor.AdicionarTemplate(xId, xTemplate);
+
+                Assert.True(xLeitor.DeletarTemplate(xTemplate));
+                Assert.False(xLeitor.VerificarID(xId));
+                Assert.Throws<ExceptionDispositivoControlId>(() => xLeitor.AdicionarTemplate(xLeitor.GerarId(), ""));
+                Ambiente.Dedo("CIDBIO_DEDO", " ");
+                Assert.Throws<ExceptionDispositivoControlId>(() => xLeitor.ReadTemplate());
+                xLeitor.Desconectar();
             }
         }
     }
