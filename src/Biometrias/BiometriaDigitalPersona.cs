@@ -146,10 +146,9 @@ namespace GalneLix.Code.Biometrias
         public Dispositivo Dispositivo { get => Dispositivo.DigitalPersona; }
         public bool CargaLigada { get; set; }
         /// <summary>
-        /// Only the getter is usable: the setter assigns the property to itself, so any write
-        /// recurses until the stack overflows.
+        /// The count is the enroller's own, so a write changes nothing.
         /// </summary>
-        public int VezesNecessariasParaCadastro { get => (int)HandlerEnroll.Enroller.FeaturesNeeded; set => VezesNecessariasParaCadastro = value; }
+        public int VezesNecessariasParaCadastro { get => (int)HandlerEnroll.Enroller.FeaturesNeeded; set { } }
         private bool ParadaSolicitada { get; set; }
 
         #endregion
@@ -182,13 +181,15 @@ namespace GalneLix.Code.Biometrias
                 if (template != null)
                 {
                     // Capture is stopped before the remote calls, so the reader is not still
-                    // enrolling while the print is linked and the local file is reloaded.
-                    DesligarThread();
+                    // enrolling while the print is linked and the local file is reloaded. The
+                    // stop flag is set only once they succeed, so a failure can restart capture.
+                    HandlerEnroll.Stop();
                     BiometriaFileJson bioFile = new BiometriaFileJson(template.Bytes);
                     xApi.VincularBiometria(Referencia, Credenciais, bioFile.Chave);
                     // Reloads only this reference's prints (not a full load) so the new print is
                     // in the local file before success is raised.
                     Carga(xApi.RealizarCargaBiometria(Referencia, false), false);
+                    DesligarThread();
                     OnSucesso?.Invoke(new T());
                 }
                 else
@@ -254,11 +255,12 @@ namespace GalneLix.Code.Biometrias
                 // ones already removed.
                 if (chaves.Count > 0)
                 {
-                    DesligarThread();
+                    HandlerDelete.Stop();
                     foreach (var chave in chaves)
                     {
                         xApi.DeletarVinculo(Referencia, chave, true);
                     }
+                    DesligarThread();
                     OnSucesso?.Invoke(new T());
                 }
                 else
@@ -272,6 +274,7 @@ namespace GalneLix.Code.Biometrias
                 // Delete errors go to a message box and return the screen to the ready state at
                 // once, with no delay.
                 OnCallback?.Invoke(ex.Message, TipoCalback.ERROR_MESSAGEBOX);
+                if (!ParadaSolicitada) HandlerDelete.Start();
                 OnDispositivoConectado?.Invoke();
             }
         }

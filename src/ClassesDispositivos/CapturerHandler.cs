@@ -31,7 +31,8 @@ namespace GalneLix.Code.ClassesDispositivos
 
         protected virtual void Process(DPFP.Sample Sample)
         {
-            DrawPicture(ConvertSampleToBitmap(Sample));
+            using (Bitmap xBitmap = ConvertSampleToBitmap(Sample))
+                DrawPicture(xBitmap);
         }
 
         protected virtual void RaiseEventConnected()

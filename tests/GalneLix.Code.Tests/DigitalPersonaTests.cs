@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using GalneLix.Code.Model;
 using Xunit;
@@ -16,6 +18,7 @@ namespace GalneLix.Code.Tests
                 BiometriaDevice<BiometriaZenlenex> xDevice = new BiometriaDevice<BiometriaZenlenex>(Dispositivo.DigitalPersona);
                 List<int> xVezes = new List<int>();
                 xDevice.OnDispositivoConectado += () => xVezes.Add(xDevice.VezesNecessariasParaCadastro);
+                xDevice.VezesNecessariasParaCadastro = 4;
 
                 Assert.Equal("Sucesso", Eventos.Executar(xDevice, x => x.LigarCadastro("R", Eventos.CredenciaisAna), out _));
 
@@ -60,6 +63,36 @@ namespace GalneLix.Code.Tests
                 Assert.Empty(xAmbiente.ChavesNoArquivo(Dispositivo.DigitalPersona));
                 Assert.StartsWith("ERROR_INLINE: Biometria não identificada",
                     Eventos.Executar(Dispositivo.DigitalPersona, x => x.LigarVerificao("R"), out _));
+            }
+        }
+
+        [Fact]
+        public void ServidorParado_DeletarECadastrar_AvisamEVoltamACapturar()
+        {
+            using (Ambiente xAmbiente = new Ambiente())
+            {
+                Eventos.CadastrarAna(Dispositivo.DigitalPersona);
+                xAmbiente.PararServidor();
+                // The job, the error it ends with, an event of the capture that follows, and how long to wait for it:
+                // enrolment keeps its error on screen five seconds, and its four new samples end after 6.2 s.
+                var xCasos = new (Action<BiometriaDevice<BiometriaZenlenex>> Job, string Erro, string Depois, int Espera)[]
+                {
+                    (x => x.LigaDeletar("R"), "ERROR_MESSAGEBOX: Sem resposta do Servidor", "CALLBACK: Buscando Biometria...", 1000),
+                    (x => x.LigarCadastro("R", Eventos.CredenciaisAna), "ERROR_INLINE: Sem resposta do Servidor", "Conectado", 5600)
+                };
+
+                foreach (var xCaso in xCasos)
+                {
+                    BiometriaDevice<BiometriaZenlenex> xDevice = new BiometriaDevice<BiometriaZenlenex>(Dispositivo.DigitalPersona);
+                    Eventos xEventos = new Eventos(xDevice);
+                    xCaso.Job(xDevice);
+
+                    Assert.Equal(xCaso.Erro, xEventos.AguardarFim());
+                    int xQuantos = xEventos.Lista.Count;
+                    Thread.Sleep(xCaso.Espera);
+                    xDevice.DesligarThread();
+                    Assert.Contains(xCaso.Depois, xEventos.Lista.Skip(xQuantos));
+                }
             }
         }
 
