@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
 using GalneLix.Code.ComunicacaoApi;
 using GalneLix.Code.Model;
@@ -163,7 +162,7 @@ namespace GalneLix.Code.Tests
                 Thread.Sleep(800);
                 xDevice.DesligarThread();
 
-                Assert.Single(xEventos.Lista.Where(x => x == "Conectado"));
+                Assert.Single(xEventos.Lista, x => x == "Conectado");
             }
         }
 
