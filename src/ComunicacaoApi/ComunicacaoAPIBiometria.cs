@@ -51,9 +51,9 @@ namespace GalneLix.Code.ComunicacaoApi
 
                 HttpClient HttpClientDefault = Request.HttpClientDefault;
 
-                ComunicacoHelper.Registro_InserirAuthorization(HttpClientDefault, "Authorization", Urls.Auth());
+                ComunicacaoHelper.Registro_InserirAuthorization(HttpClientDefault, "Authorization", Urls.Auth());
 
-                var teste = ComunicacoHelper.Get<IList<Biometria>, object>(HttpClientDefault, Urls.Carga(xReferencia, DataInicial));
+                var teste = ComunicacaoHelper.Get<IList<Biometria>, object>(HttpClientDefault, Urls.Carga(xReferencia, DataInicial));
 
                 if (teste.Data != null)
                 {
@@ -147,9 +147,9 @@ namespace GalneLix.Code.ComunicacaoApi
 
                 HttpClient HttpClientDefault = Request.HttpClientDefault;
 
-                ComunicacoHelper.Registro_InserirAuthorization(HttpClientDefault, "Authorization", Urls.Auth());
+                ComunicacaoHelper.Registro_InserirAuthorization(HttpClientDefault, "Authorization", Urls.Auth());
 
-                var teste = ComunicacoHelper.Post<BiometriaVinculada, object>(HttpClientDefault, Urls.AutenticarChave(),
+                var teste = ComunicacaoHelper.Post<BiometriaVinculada, object>(HttpClientDefault, Urls.AutenticarChave(),
                     new ParametrosAutenticar() { Chave = xRetFinger, Referencia = xReferencia });
 
                 if (teste.Data != null)
@@ -187,9 +187,9 @@ namespace GalneLix.Code.ComunicacaoApi
 
                 HttpClient HttpClientDefault = Request.HttpClientDefault;
 
-                ComunicacoHelper.Registro_InserirAuthorization(HttpClientDefault, "Authorization", Urls.Auth());
+                ComunicacaoHelper.Registro_InserirAuthorization(HttpClientDefault, "Authorization", Urls.Auth());
 
-                var teste = ComunicacoHelper.Post<BiometriaVinculada, object>(HttpClientDefault, Urls.VincularBiometria(),
+                var teste = ComunicacaoHelper.Post<BiometriaVinculada, object>(HttpClientDefault, Urls.VincularBiometria(),
                     new ParametrosVincularBiometria() { ChaveBiometria = xRetFinger, Credenciais = xAuth, Referencia = xReferencia });
 
                 if (teste.Data != null)
@@ -219,16 +219,16 @@ namespace GalneLix.Code.ComunicacaoApi
 
                 HttpClient HttpClientDefault = Request.HttpClientDefault;
 
-                ComunicacoHelper.Registro_InserirAuthorization(HttpClientDefault, "Authorization", Urls.Auth());
+                ComunicacaoHelper.Registro_InserirAuthorization(HttpClientDefault, "Authorization", Urls.Auth());
 
-                var teste = ComunicacoHelper.Post<BiometriaVinculada, object>(HttpClientDefault, Urls.AutenticarChave(),
+                var teste = ComunicacaoHelper.Post<BiometriaVinculada, object>(HttpClientDefault, Urls.AutenticarChave(),
                     new ParametrosAutenticar() { Chave = xRetFinger, Referencia = xReferencia });
 
                 if (teste.Data != null)
                 {
                     try
                     {
-                        var teste2 = ComunicacoHelper.Delete<string, object>(HttpClientDefault,
+                        var teste2 = ComunicacaoHelper.Delete<string, object>(HttpClientDefault,
                             xDeletarBiometria ? Urls.DeleteBiometria(teste.Data.BiometriaId) : Urls.DeleteVinculo(teste.Data.Id));
 
                         if (teste2.ExceptionCustom != null)
@@ -258,7 +258,7 @@ namespace GalneLix.Code.ComunicacaoApi
         {
             try
             {
-                var teste = ComunicacoHelper.Delete<string, object>(xHttpClient, endpoint);
+                var teste = ComunicacaoHelper.Delete<string, object>(xHttpClient, endpoint);
 
                 if (teste.ExceptionCustom != null)
                 {
@@ -286,9 +286,9 @@ namespace GalneLix.Code.ComunicacaoApi
 
                 HttpClient HttpClientDefault = Request.HttpClientDefault;
 
-                ComunicacoHelper.Registro_InserirAuthorization(HttpClientDefault, "Authorization", Urls.Auth());
+                ComunicacaoHelper.Registro_InserirAuthorization(HttpClientDefault, "Authorization", Urls.Auth());
 
-                var teste = ComunicacoHelper.Delete<string, object>(HttpClientDefault, Urls.LimparBiometriasVinculadasReferencia(xReferencia));
+                var teste = ComunicacaoHelper.Delete<string, object>(HttpClientDefault, Urls.LimparBiometriasVinculadasReferencia(xReferencia));
 
                 if (teste.ExceptionCustom != null)
                 {

@@ -6,7 +6,7 @@ using System.Text;
 
 namespace GalneLix.Code.ComunicacaoApi
 {
-    static class ComunicacoHelper
+    static class ComunicacaoHelper
     {
 
         /// <summary>
@@ -14,7 +14,7 @@ namespace GalneLix.Code.ComunicacaoApi
         /// synchronization context. Any exception becomes InternalServerError with the message in
         /// the last element.
         /// </summary>
-        public static (Response Data, Error ExceptionCustom, System.Net.HttpStatusCode statusCode, HttpResponseMessage mensagem, bool succYesno, string positionErron)
+        public static (Response Data, Error ExceptionCustom, System.Net.HttpStatusCode statusCode, HttpResponseMessage mensagem, bool succYesno, string mensagemErro)
             Get<Response, Error>(this HttpClient HttpCliente, string EndPoint)
             where Response : class
             where Error : class
@@ -32,7 +32,7 @@ namespace GalneLix.Code.ComunicacaoApi
             }
 
         }
-        public static (Response Data, Error ExceptionCustom, System.Net.HttpStatusCode statusCode, HttpResponseMessage mensagem, bool succYesno, string positionErron)
+        public static (Response Data, Error ExceptionCustom, System.Net.HttpStatusCode statusCode, HttpResponseMessage mensagem, bool succYesno, string mensagemErro)
             Post<Response, Error>(this HttpClient HttpCliente, string EndPoint, object Objeto)
             where Response : class
             where Error : class
@@ -60,7 +60,7 @@ namespace GalneLix.Code.ComunicacaoApi
                         {
                             var xRetornoContent = Registro_GerarContent(Objeto);
                             if (!xRetornoContent.SucYesNo)
-                                return (null, null, HttpStatusCode.InternalServerError, null, false, xRetornoContent.positionErron);
+                                return (null, null, HttpStatusCode.InternalServerError, null, false, xRetornoContent.mensagemErro);
                             HttpContente = xRetornoContent.content;
                         }
                     }
@@ -81,21 +81,21 @@ namespace GalneLix.Code.ComunicacaoApi
                 return (null, null, HttpStatusCode.InternalServerError, null, false, ex.Message);
             }
         }
-        public static (Response Response, Error error, System.Net.HttpStatusCode statusCode, HttpResponseMessage mensagem, bool succYesno, string positionErron)
+        public static (Response Response, Error error, System.Net.HttpStatusCode statusCode, HttpResponseMessage mensagem, bool succYesno, string mensagemErro)
           Put<Response, Error>(this HttpClient HttpCliente, string EndPoint, object Objeto)
           where Response : class
           where Error : class
         {
             try
             {
-                (StringContent content, bool SucYesNo, string positionErron) retornocontent = Registro_GerarContent(Objeto);
+                (StringContent content, bool SucYesNo, string mensagemErro) retornocontent = Registro_GerarContent(Objeto);
                 var content = retornocontent.content;
                 var succYesno = retornocontent.SucYesNo;
-                var positionErron = retornocontent.positionErron;
+                var mensagemErro = retornocontent.mensagemErro;
 
                 // A failed serialization sends nothing and returns its message.
                 if (!succYesno)
-                    return (null, null, HttpStatusCode.InternalServerError, null, false, positionErron);
+                    return (null, null, HttpStatusCode.InternalServerError, null, false, mensagemErro);
 
                 var response = HttpCliente.PutAsync(EndPoint, content).Result;
 
@@ -107,7 +107,7 @@ namespace GalneLix.Code.ComunicacaoApi
                 return (null, null, HttpStatusCode.InternalServerError, null, false, ex.Message);
             }
         }
-        public static (Response Response, Error error, System.Net.HttpStatusCode statusCode, HttpResponseMessage mensagem, bool succYesno, string positionErron)
+        public static (Response Response, Error error, System.Net.HttpStatusCode statusCode, HttpResponseMessage mensagem, bool succYesno, string mensagemErro)
           Patch<Response, Error>(this HttpClient HttpCliente, string EndPoint, object Objeto)
           where Response : class
           where Error : class
@@ -131,7 +131,7 @@ namespace GalneLix.Code.ComunicacaoApi
             }
         }
 
-        public static (Response Data, Error ExceptionCustom, System.Net.HttpStatusCode statusCode, HttpResponseMessage mensagem, bool succYesno, string positionErron)
+        public static (Response Data, Error ExceptionCustom, System.Net.HttpStatusCode statusCode, HttpResponseMessage mensagem, bool succYesno, string mensagemErro)
          Delete<Response, Error>(this HttpClient HttpCliente, string EndPoint)
          where Response : class
          where Error : class
@@ -179,9 +179,9 @@ namespace GalneLix.Code.ComunicacaoApi
         }
 
         /// <summary>
-        /// The first element carries the JSON despite its name. It is null on failure.
+        /// The first element carries the JSON. It is null on failure.
         /// </summary>
-        internal static (string positionErron, bool SucYesNo, string _mensagem) Registro_Serialize(object Objeto)
+        internal static (string json, bool SucYesNo, string _mensagem) Registro_Serialize(object Objeto)
         {
             try
             {
@@ -207,7 +207,7 @@ namespace GalneLix.Code.ComunicacaoApi
             }
         }
 
-        internal static (StringContent content, bool SucYesNo, string positionErron) Registro_GerarContent(object Objeto)
+        internal static (StringContent content, bool SucYesNo, string mensagemErro) Registro_GerarContent(object Objeto)
         {
             try
             {
@@ -217,7 +217,7 @@ namespace GalneLix.Code.ComunicacaoApi
                 {
                     // A failed serialization leaves json null, and the code then relies on
                     // StringContent's handling of a null string.
-                    string json = Registro_Serialize(Objeto).positionErron;
+                    string json = Registro_Serialize(Objeto).json;
                     content = new StringContent(json, Encoding.UTF8, "application/json");
                 }
                 else
@@ -240,26 +240,26 @@ namespace GalneLix.Code.ComunicacaoApi
         /// Error, and success is always reported as false. A body that fails to parse leaves that
         /// part null, with the parser's message in the last element.
         /// </summary>
-        internal static (Response Response, Error error, System.Net.HttpStatusCode statusCode, HttpResponseMessage mensagem, bool succYesno, string positionErron) Registro_RetornaResultado<Response, Error>(HttpResponseMessage Messge)
+        internal static (Response Response, Error error, System.Net.HttpStatusCode statusCode, HttpResponseMessage mensagem, bool succYesno, string mensagemErro) Registro_RetornaResultado<Response, Error>(HttpResponseMessage HttpResponse)
             where Response : class
             where Error : class
         {
-            if (Messge.IsSuccessStatusCode)
+            if (HttpResponse.IsSuccessStatusCode)
             {
-                var body = Messge.Content.ReadAsStringAsync().Result;
+                var body = HttpResponse.Content.ReadAsStringAsync().Result;
 
                 (Response t, bool SucYesNo, string _mensagem) resultado;
                 resultado = Registro_Deserialize<Response>(body);
 
-                return (resultado.t, null, Messge.StatusCode, Messge, resultado.SucYesNo, resultado._mensagem);
+                return (resultado.t, null, HttpResponse.StatusCode, HttpResponse, resultado.SucYesNo, resultado._mensagem);
             }
             else
             {
-                var body = Messge.Content.ReadAsStringAsync().Result;
+                var body = HttpResponse.Content.ReadAsStringAsync().Result;
                 (Error t, bool SucYesNo, string _mensagem) resultado;
                 resultado = Registro_Deserialize<Error>(body);
 
-                return (null, resultado.t, Messge.StatusCode, Messge, false, resultado._mensagem);
+                return (null, resultado.t, HttpResponse.StatusCode, HttpResponse, false, resultado._mensagem);
             }
         }
     }
