@@ -53,19 +53,17 @@ namespace GalneLix.Code.ComunicacaoApi
 
                 ComunicacaoHelper.Registro_InserirAuthorization(HttpClientDefault, "Authorization", Urls.Auth());
 
-                var teste = ComunicacaoHelper.Get<IList<Biometria>, object>(HttpClientDefault, Urls.Carga(xReferencia, DataInicial));
+                var xResposta = ComunicacaoHelper.Get<IList<Biometria>, object>(HttpClientDefault, Urls.Carga(xReferencia, DataInicial));
 
-                if (teste.Data != null)
+                if (xResposta.Data != null)
                 {
-                    var json = JsonConvert.SerializeObject(teste.Data);
-
                     SetDateUltimaCarga(xDataRequisicao);
 
-                    return teste.Data;
+                    return xResposta.Data;
                 }
                 else
                 {
-                    throw new Exception(teste.ExceptionCustom != null ? Exceptions.ExceptionCarga() : Exceptions.ExceptionTimeout());
+                    throw new Exception(xResposta.ExceptionCustom != null ? Exceptions.ExceptionCarga() : Exceptions.ExceptionTimeout());
                 }
             }
             catch (Exception exc)
@@ -114,13 +112,13 @@ namespace GalneLix.Code.ComunicacaoApi
                 bios.Biometrias.RemoveAll(x => x.Chave == xChave);
             }
 
-            var json = JsonConvert.DeserializeObject<BiometriaVinculadaLocal>(
+            var xBiometriaLocal = JsonConvert.DeserializeObject<BiometriaVinculadaLocal>(
                 JsonConvert.SerializeObject(biometria));
 
-            json.Chave = xChave;
-            json.DataArmazenamento = DateTime.Now;
+            xBiometriaLocal.Chave = xChave;
+            xBiometriaLocal.DataArmazenamento = DateTime.Now;
 
-            bios.Biometrias.Add(json);
+            bios.Biometrias.Add(xBiometriaLocal);
 
             SalvarListBiometriaLocal(bios);
         }
@@ -149,13 +147,13 @@ namespace GalneLix.Code.ComunicacaoApi
 
                 ComunicacaoHelper.Registro_InserirAuthorization(HttpClientDefault, "Authorization", Urls.Auth());
 
-                var teste = ComunicacaoHelper.Post<BiometriaVinculada, object>(HttpClientDefault, Urls.AutenticarChave(),
+                var xResposta = ComunicacaoHelper.Post<BiometriaVinculada, object>(HttpClientDefault, Urls.AutenticarChave(),
                     new ParametrosAutenticar() { Chave = xRetFinger, Referencia = xReferencia });
 
-                if (teste.Data != null)
+                if (xResposta.Data != null)
                 {
-                    SalvarBiometriaLocal(teste.Data, xRetFinger);
-                    return teste.Data;
+                    SalvarBiometriaLocal(xResposta.Data, xRetFinger);
+                    return xResposta.Data;
                 }
                 else
                 {
@@ -164,7 +162,7 @@ namespace GalneLix.Code.ComunicacaoApi
                     if (biometricResult != null)
                         return biometricResult;
                     else
-                        throw new Exception(teste.ExceptionCustom != null ? Exceptions.ExceptionAutenticar() : Exceptions.ExceptionTimeout());
+                        throw new Exception(xResposta.ExceptionCustom != null ? Exceptions.ExceptionAutenticar() : Exceptions.ExceptionTimeout());
                 }
             }
             catch (Exception exc)
@@ -172,8 +170,6 @@ namespace GalneLix.Code.ComunicacaoApi
                 throw exc;
             }
         }
-
-        #region Cenário 1
 
         public BiometriaVinculada VincularBiometria(string xReferencia, Dictionary<string, string> xAuth, string xRetFinger)
         {
@@ -189,16 +185,16 @@ namespace GalneLix.Code.ComunicacaoApi
 
                 ComunicacaoHelper.Registro_InserirAuthorization(HttpClientDefault, "Authorization", Urls.Auth());
 
-                var teste = ComunicacaoHelper.Post<BiometriaVinculada, object>(HttpClientDefault, Urls.VincularBiometria(),
+                var xResposta = ComunicacaoHelper.Post<BiometriaVinculada, object>(HttpClientDefault, Urls.VincularBiometria(),
                     new ParametrosVincularBiometria() { ChaveBiometria = xRetFinger, Credenciais = xAuth, Referencia = xReferencia });
 
-                if (teste.Data != null)
+                if (xResposta.Data != null)
                 {
-                    return teste.Data;
+                    return xResposta.Data;
                 }
                 else
                 {
-                    throw new Exception(teste.ExceptionCustom != null ? Exceptions.ExceptionVincular() : Exceptions.ExceptionTimeout());
+                    throw new Exception(xResposta.ExceptionCustom != null ? Exceptions.ExceptionVincular() : Exceptions.ExceptionTimeout());
                 }
             }
             catch (Exception exc)
@@ -221,17 +217,17 @@ namespace GalneLix.Code.ComunicacaoApi
 
                 ComunicacaoHelper.Registro_InserirAuthorization(HttpClientDefault, "Authorization", Urls.Auth());
 
-                var teste = ComunicacaoHelper.Post<BiometriaVinculada, object>(HttpClientDefault, Urls.AutenticarChave(),
+                var xResposta = ComunicacaoHelper.Post<BiometriaVinculada, object>(HttpClientDefault, Urls.AutenticarChave(),
                     new ParametrosAutenticar() { Chave = xRetFinger, Referencia = xReferencia });
 
-                if (teste.Data != null)
+                if (xResposta.Data != null)
                 {
                     try
                     {
-                        var teste2 = ComunicacaoHelper.Delete<string, object>(HttpClientDefault,
-                            xDeletarBiometria ? Urls.DeleteBiometria(teste.Data.BiometriaId) : Urls.DeleteVinculo(teste.Data.Id));
+                        var xRespostaDelete = ComunicacaoHelper.Delete<string, object>(HttpClientDefault,
+                            xDeletarBiometria ? Urls.DeleteBiometria(xResposta.Data.BiometriaId) : Urls.DeleteVinculo(xResposta.Data.Id));
 
-                        if (teste2.ExceptionCustom != null)
+                        if (xRespostaDelete.ExceptionCustom != null)
                         {
                             throw new Exception(Exceptions.ExceptionDeletar());
                         }
@@ -245,7 +241,7 @@ namespace GalneLix.Code.ComunicacaoApi
                 }
                 else
                 {
-                    throw new Exception(teste.ExceptionCustom != null ? Exceptions.ExceptionDeletar() : Exceptions.ExceptionTimeout());
+                    throw new Exception(xResposta.ExceptionCustom != null ? Exceptions.ExceptionDeletar() : Exceptions.ExceptionTimeout());
                 }
             }
             catch (Exception exc)
@@ -258,9 +254,9 @@ namespace GalneLix.Code.ComunicacaoApi
         {
             try
             {
-                var teste = ComunicacaoHelper.Delete<string, object>(xHttpClient, endpoint);
+                var xResposta = ComunicacaoHelper.Delete<string, object>(xHttpClient, endpoint);
 
-                if (teste.ExceptionCustom != null)
+                if (xResposta.ExceptionCustom != null)
                 {
                     throw new Exception(Exceptions.ExceptionDeletar());
                 }
@@ -270,9 +266,6 @@ namespace GalneLix.Code.ComunicacaoApi
                 throw exc;
             }
         }
-
-        #endregion Cenário 1
-        #region Cenário 3
 
         public bool LimparBiometriasReferencia(string xReferencia)
         {
@@ -288,9 +281,9 @@ namespace GalneLix.Code.ComunicacaoApi
 
                 ComunicacaoHelper.Registro_InserirAuthorization(HttpClientDefault, "Authorization", Urls.Auth());
 
-                var teste = ComunicacaoHelper.Delete<string, object>(HttpClientDefault, Urls.LimparBiometriasVinculadasReferencia(xReferencia));
+                var xResposta = ComunicacaoHelper.Delete<string, object>(HttpClientDefault, Urls.LimparBiometriasVinculadasReferencia(xReferencia));
 
-                if (teste.ExceptionCustom != null)
+                if (xResposta.ExceptionCustom != null)
                 {
                     throw new Exception(Exceptions.ExceptionDeletar());
                 }
@@ -302,8 +295,6 @@ namespace GalneLix.Code.ComunicacaoApi
 
             return true;
         }
-
-        #endregion Cenário 3
 
         #endregion Métodos Usados em Clientes de Produção
 
