@@ -11,6 +11,7 @@ namespace GalneLix.Code
   using GalneLix.Code.ComunicacaoApi.Model;
   using GalneLix.Code.ComunicacaoApi;
   using Zenlenex_Framework.Util;
+  using ControliD;
 
   /// <summary>
   ///Métodos Para use do Control Id 
@@ -215,7 +216,7 @@ namespace GalneLix.Code
       {
         // Exceptions of type -2 are swallowed silently. Every other device error is reported
         // inline.
-        if (xDispositivo.TipoExceptionDispositivo != -2)
+        if (xDispositivo.TipoExceptionDispositivo != (int)RetCode.RetCodeDeviceNotFound)
           OnCallback?.Invoke(xDispositivo.Message, TipoCalback.ERROR_INLINE);
 
       }
@@ -237,7 +238,7 @@ namespace GalneLix.Code
       }
       catch (ExceptionDispositivoControlId xDispositivo)
       {
-        if (xDispositivo.TipoExceptionDispositivo != -2)
+        if (xDispositivo.TipoExceptionDispositivo != (int)RetCode.RetCodeDeviceNotFound)
           OnCallback?.Invoke(xDispositivo.Message, TipoCalback.ERROR_INLINE);
       }
       catch (Exception ex)
@@ -363,20 +364,20 @@ namespace GalneLix.Code
             Executing = false;
             Log.SalvarLogDia("Digital", "Fim Acao");
           }
-          catch (ExceptionDispositivoControlId here)
+          catch (ExceptionDispositivoControlId xDispositivo)
           {
             VezesNecessariasParaCadastro = 3;
             Executing = false;
             Log.SalvarLogDia("Digital", "Fim Acao - Catch Disp");
             // Type -6 is reported as TIMEOUT. Every other device exception is reported as
             // ERROR_INLINE.
-            if (here.TipoExceptionDispositivo == -6)
+            if (xDispositivo.TipoExceptionDispositivo == (int)RetCode.RetCodeTimeout)
             {
-              OnCallback?.Invoke(here.Message, TipoCalback.TIMEOUT);
+              OnCallback?.Invoke(xDispositivo.Message, TipoCalback.TIMEOUT);
             }
             else
             {
-              OnCallback?.Invoke(here.Message, TipoCalback.ERROR_INLINE);
+              OnCallback?.Invoke(xDispositivo.Message, TipoCalback.ERROR_INLINE);
             }
           }
           catch (Exception e)
@@ -461,9 +462,9 @@ namespace GalneLix.Code
       {
         xControlId.Conectar();
       }
-      catch (ExceptionDispositivoControlId here)
+      catch (ExceptionDispositivoControlId xDispositivo)
       {
-        throw here;
+        throw xDispositivo;
       }
       catch (Exception e)
       {
@@ -479,9 +480,9 @@ namespace GalneLix.Code
         if(xControlId.Desconectar())
           return;
       }
-      catch (ExceptionDispositivoControlId here)
+      catch (ExceptionDispositivoControlId xDispositivo)
       {
-        throw here;
+        throw xDispositivo;
       }
       catch (Exception e)
       {
