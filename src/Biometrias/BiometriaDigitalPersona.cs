@@ -161,7 +161,7 @@ namespace GalneLix.Code.Biometrias
 
             xApi.OnComunicacaoApi += new ComunicacaoAPIBiometria.InicioComunicacaoApi(InicioComunicacaoApi);
             HandlerEnroll.OnTemplate += new DigitalPersonaEnrollHandler.OnTemplateEventHandler(Template);
-            HandlerVerify.OnVerify += new DigitalPersonaVerifyHandler.OnVerifyEventHandler(Verifyed);
+            HandlerVerify.OnVerify += new DigitalPersonaVerifyHandler.OnVerifyEventHandler(Verified);
             HandlerDelete.OnDelete += new DigitalPersonaDeleteHandler.OnDeleteHandler(Deleted);
 
             HandlerEnroll.OnReaderConnected += new CapturerHandler.ReaderConnected(DispositivoConectado);
@@ -217,16 +217,16 @@ namespace GalneLix.Code.Biometrias
             }
         }
 
-        private void Verifyed(bool status, string chave)
+        private void Verified(bool status, string chave)
         {
             try
             {
                 if (status)
                 {
-                    var xVinctulo = xApi.AutenticarChave(Referencia, chave);
+                    var xVinculo = xApi.AutenticarChave(Referencia, chave);
                     // The credentials returned for the key are turned into T by a JSON round trip,
                     // so T's members must match the credential names.
-                    OnSucesso?.Invoke(JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(xVinctulo.Credenciais)));
+                    OnSucesso?.Invoke(JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(xVinculo.Credenciais)));
                     // The stop comes after the success event, so the reader is still running while
                     // subscribers handle it.
                     DesligarThread();

@@ -34,10 +34,10 @@ namespace GalneLix.Code.ClassesDispositivos
 
             if (features != null)
             {
-                var aux = ReadBiometriasFile(Enum.GetName(typeof(Dispositivo), Dispositivo.DigitalPersona));
-                var aux2 = new List<string>();
+                var xBiometrias = ReadBiometriasFile(Enum.GetName(typeof(Dispositivo), Dispositivo.DigitalPersona));
+                var xChavesEncontradas = new List<string>();
 
-                foreach (var biometria in aux)
+                foreach (var biometria in xBiometrias)
                 {
                     DPFP.Template refTemplate = new DPFP.Template();
                     refTemplate.DeSerialize(biometria.GetBytes());
@@ -49,7 +49,7 @@ namespace GalneLix.Code.ClassesDispositivos
 
                         if (result.Verified)
                         {
-                            aux2.Add(biometria.Chave);
+                            xChavesEncontradas.Add(biometria.Chave);
                         }
                     }
                     catch (Exception)
@@ -57,17 +57,17 @@ namespace GalneLix.Code.ClassesDispositivos
                     }
                 }
 
-                foreach (var chave in aux2)
+                foreach (var chave in xChavesEncontradas)
                 {
-                    aux.RemoveAll(x => x.Chave == chave);
+                    xBiometrias.RemoveAll(x => x.Chave == chave);
                 }
 
-                if (aux2.Count > 0)
+                if (xChavesEncontradas.Count > 0)
                 {
-                    SaveBiometriasFile(aux, Enum.GetName(typeof(Dispositivo), Dispositivo.DigitalPersona), true);
+                    SaveBiometriasFile(xBiometrias, Enum.GetName(typeof(Dispositivo), Dispositivo.DigitalPersona), true);
                 }
 
-                OnDelete?.Invoke(aux2);
+                OnDelete?.Invoke(xChavesEncontradas);
             }
         }
     }

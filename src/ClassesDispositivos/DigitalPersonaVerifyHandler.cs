@@ -33,9 +33,9 @@ namespace GalneLix.Code.ClassesDispositivos
             if (features != null)
             {
                 // Compare the feature set with our template
-                var resultado = ReadBiometriasFile(Enum.GetName(typeof(GalneLix.Code.Model.Dispositivo), GalneLix.Code.Model.Dispositivo.DigitalPersona));
+                var xBiometrias = ReadBiometriasFile(Enum.GetName(typeof(GalneLix.Code.Model.Dispositivo), GalneLix.Code.Model.Dispositivo.DigitalPersona));
 
-                foreach (var item in resultado)
+                foreach (var item in xBiometrias)
                 {
                     DPFP.Verification.Verification.Result result = new DPFP.Verification.Verification.Result();
                     DPFP.Template refTemplate = new DPFP.Template();
