@@ -86,8 +86,7 @@ namespace GalneLix.Code.Util
                     if (bios == null) bios = new List<BiometriaFileJson>();
                     // Union keeps entries from the file first, then new ones whose Chave is not
                     // already present.
-                    List<BiometriaFileJson> x = bios.Union(biometrias, new BiometriaFileJsonComparer()).ToList();
-                    File.WriteAllText(Path.Combine(path, fileName + ".txt"), JsonConvert.SerializeObject(x));
+                    File.WriteAllText(Path.Combine(path, fileName + ".txt"), JsonConvert.SerializeObject(bios.Union(biometrias, new BiometriaFileJsonComparer()).ToList()));
                     return true;
                 }
                 catch (Exception)
